@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using AutoMapper;
+
+namespace GALREVAN.Framework.Common
+{
+    public static class AutoMapperUtils
+    {
+        private static readonly ConcurrentDictionary<(Type, Type), IMapper> _mappers = new ConcurrentDictionary<(Type, Type), IMapper>();
+
+        private static IMapper GetMapper<TSource, TDestination>()
+        {
+            return _mappers.GetOrAdd((typeof(TSource), typeof(TDestination)),
+                _ => new MapperConfiguration(cfg => cfg.CreateMap<TSource, TDestination>()).CreateMapper());
+        }
+
+        public static TDestination AutoMap<TSource, TDestination>(TSource source)
+        {
+            return GetMapper<TSource, TDestination>().Map<TDestination>(source);
+        }
+
+        public static TDestination AutoMap<TSource, TDestination>(TSource source, TDestination destination)
+        {
+            return GetMapper<TSource, TDestination>().Map(source, destination);
+        }
+    }
+
+    public class BaseQueryModel
+    {
+        public int Page { get; set; } = 1;
+        public int Size { get; set; } = 20;
+        public string FullTextSearch { get; set; }
+    }
+}
+
+namespace GALREVAN.Framework.Common.Responses
+{
+    public class Pagination<T>
+    {
+        public List<T> Content { get; set; }
+        public int Page { get; set; }
+        public int Size { get; set; }
+        public int TotalElements { get; set; }
+        public int TotalPages { get; set; }
+    }
+}

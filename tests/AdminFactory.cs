@@ -1,0 +1,38 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+using GALREVAN.APIGateway.Admin;
+
+namespace GALREVAN.APIGateway.Admin.Tests
+{
+    public class AdminFactory : WebApplicationFactory<Program>
+    {
+        protected override void ConfigureWebHost(IWebHostBuilder builder)
+        {
+            builder.UseSetting("ConnectionStrings:AM", $"Data Source={Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db")}");
+        }
+    }
+
+    public abstract class AdminTests : IClassFixture<AdminFactory>
+    {
+        protected readonly HttpClient _client;
+
+        protected AdminTests(AdminFactory factory)
+        {
+            _client = factory.CreateClient();
+        }
+
+        protected async Task<T> SendAsync<T>(HttpMethod method, string url, object body = null, HttpStatusCode expected = HttpStatusCode.OK)
+        {
+            var response = await _client.SendAsync(new HttpRequestMessage(method, url) { Content = body == null ? null : JsonContent.Create(body) });
+            Assert.Equal(expected, response.StatusCode);
+            return await response.Content.ReadFromJsonAsync<T>();
+        }
+    }
+}
