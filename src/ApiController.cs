@@ -53,9 +53,9 @@ namespace GALREVAN.APIGateway.Admin.Controllers
             updateModel.ServiceScheme = request.ServiceScheme;
             updateModel.ServiceHostAndPorts = request.ServiceHostAndPorts;
             // ServiceAuthorization is stored as a JSON string, so the typed request object is
-            // serialized here; a null authorization becomes the JSON text "null", not a null
-            // field.
-            updateModel.ServiceAuthorization = JsonConvert.SerializeObject(request.ServiceAuthorization);
+            // serialized here; a null authorization is stored as null, so that the application's
+            // authorization applies at deploy.
+            updateModel.ServiceAuthorization = request.ServiceAuthorization == null ? null : JsonConvert.SerializeObject(request.ServiceAuthorization);
 
             var result = await _handler.UpdateAsync(id, updateModel);
             return result;

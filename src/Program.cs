@@ -20,6 +20,8 @@ namespace GALREVAN.APIGateway.Admin
             builder.Services.AddScoped<IPolicyHandler, PolicyHandler>();
             builder.Services.AddScoped<ITokenHandler, TokenHandler>();
             builder.Services.AddScoped<ICategoryHandler, CategoryHandler>();
+            builder.Services.AddScoped<IApplicationHandler, ApplicationHandler>();
+            builder.Services.AddScoped<IApiHandler, ApiHandler>();
 
             var app = builder.Build();
             using (var scope = app.Services.CreateScope())

@@ -34,5 +34,13 @@ namespace GALREVAN.APIGateway.Admin.Tests
             Assert.Equal(expected, response.StatusCode);
             return await response.Content.ReadFromJsonAsync<T>();
         }
+
+        protected Task<T> GetAsync<T>(string url) => SendAsync<T>(HttpMethod.Get, url);
+
+        protected Task<T> PostAsync<T>(string url, object body = null) => SendAsync<T>(HttpMethod.Post, url, body);
+
+        protected Task<T> PutAsync<T>(string url, object body = null) => SendAsync<T>(HttpMethod.Put, url, body);
+
+        protected Task<T> DeleteAsync<T>(string url) => SendAsync<T>(HttpMethod.Delete, url);
     }
 }

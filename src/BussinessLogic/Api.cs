@@ -1,5 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using GALREVAN.APIGateway.Admin.Infrastructure;
+using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Common.Responses;
 
@@ -83,5 +88,85 @@ namespace GALREVAN.APIGateway.Admin.BussinessLogic
         Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id);
         Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id);
         Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query);
+    }
+
+    public class ApiHandler : CrudHandler<AmApi, ApiModel, BaseApiModel, ApiCreateModel, ApiUpdateModel, ApiQueryModel>, IApiHandler
+    {
+        public ApiHandler(AMContext context) : base(context)
+        {
+        }
+
+        protected override IQueryable<AmApi> Filter(IQueryable<AmApi> entities, ApiQueryModel query)
+        {
+            return query.ApplicationId.HasValue ? entities.Where(x => x.ApplicationId == query.ApplicationId) : entities;
+        }
+
+        protected override IQueryable<AmApi> Search(IQueryable<AmApi> entities, string text)
+        {
+            return entities.Where(x => x.Name.ToLower().Contains(text) || x.Path.ToLower().Contains(text));
+        }
+
+        private async Task<AmApplication> GetApplicationAsync(Guid id)
+        {
+            return await _context.AmApplications.FindAsync(id) ?? throw new KeyNotFoundException($"Application {id} not found");
+        }
+
+        public override async Task<ApiModel> CreateAsync(ApiCreateModel request)
+        {
+            await GetApplicationAsync(request.ApplicationId);
+            return await base.CreateAsync(request);
+        }
+
+        public async Task<ApiModel> FindAsync(Guid id, bool includeDetail)
+        {
+            var model = await FindAsync(id);
+            if (includeDetail)
+            {
+                model.Application = AutoMapperUtils.AutoMap<AmApplication, BaseApplicationModel>(await GetApplicationAsync(model.ApplicationId));
+                model.Policy = await FindPolicyAsync(model.PolicyId);
+            }
+            return model;
+        }
+
+        public async Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
+        {
+            return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await UpdateFieldsAsync(id, request));
+        }
+
+        public async Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request)
+        {
+            return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await UpdateFieldsAsync(id, request));
+        }
+
+        public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
+        {
+            return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await GetEntityAsync(id));
+        }
+
+        public async Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id)
+        {
+            return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await GetEntityAsync(id));
+        }
+
+        public async Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query)
+        {
+            var page = await GetPageAsync(query);
+            var applicationIds = page.Content.Select(x => x.ApplicationId).ToList();
+            var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
+            return new Pagination<ExtendApiModel>
+            {
+                Content = page.Content.Select(api =>
+                {
+                    var model = AutoMapperUtils.AutoMap<BaseApiModel, ExtendApiModel>(api);
+                    model.ApplicationName = applications[api.ApplicationId].Name;
+                    model.UpstreamPath = applications[api.ApplicationId].BasePath + api.Path;
+                    return model;
+                }).ToList(),
+                Page = page.Page,
+                Size = page.Size,
+                TotalElements = page.TotalElements,
+                TotalPages = page.TotalPages
+            };
+        }
     }
 }

@@ -1,8 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
+using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.OpenApi.Models;
+using Microsoft.OpenApi.Readers;
 using Ocelot.Configuration.File;
+using GALREVAN.APIGateway.Admin.Infrastructure;
+using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 using GALREVAN.Framework.Common;
 
 namespace GALREVAN.APIGateway.Admin.BussinessLogic
@@ -76,5 +82,163 @@ namespace GALREVAN.APIGateway.Admin.BussinessLogic
         Task<string> GetApplyConfigProcessAsync();
         Task<string> ExportOpenApiAsync(Guid id);
         Task<string> ExportSwaggerAsync(Guid id);
+    }
+
+    public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel, BaseApplicationModel, ApplicationCreateModel, ApplicationUpdateModel, ApplicationQueryModel>, IApplicationHandler
+    {
+        public ApplicationHandler(AMContext context) : base(context)
+        {
+        }
+
+        protected override IQueryable<AmApplication> Filter(IQueryable<AmApplication> entities, ApplicationQueryModel query)
+        {
+            return query.CategoryId.HasValue ? entities.Where(x => x.CategoryId == query.CategoryId) : entities;
+        }
+
+        protected override IQueryable<AmApplication> Search(IQueryable<AmApplication> entities, string text)
+        {
+            return entities.Where(x => x.Name.ToLower().Contains(text) || x.BasePath.ToLower().Contains(text));
+        }
+
+        private static OpenApiDocument ReadDocument(string content)
+        {
+            OpenApiDocument document = null;
+            var diagnostic = new OpenApiDiagnostic();
+            try
+            {
+                document = new OpenApiStringReader().Read(content, out diagnostic);
+            }
+            catch (Exception exception)
+            {
+                diagnostic.Errors.Add(new OpenApiError("", exception.Message));
+            }
+            if (document?.Paths == null || diagnostic.Errors.Count > 0 && document.Paths.Count == 0)
+            {
+                throw new ArgumentException("The Swagger/OpenAPI document can't be read: " + string.Join("; ", diagnostic.Errors.Select(x => x.Message)));
+            }
+            return document;
+        }
+
+        private static List<AmApi> ReadApis(string content)
+        {
+            return ReadDocument(content).Paths.SelectMany(path => path.Value.Operations.Select(operation =>
+            {
+                var method = operation.Key.ToString().ToUpper();
+                return new AmApi
+                {
+                    Name = operation.Value.OperationId ?? operation.Value.Summary ?? $"{method} {path.Key}",
+                    Path = path.Key,
+                    Method = method,
+                    Description = operation.Value.Description
+                };
+            })).ToList();
+        }
+
+        private void AddApis(Guid applicationId, IEnumerable<AmApi> apis)
+        {
+            foreach (var api in apis)
+            {
+                api.Id = Guid.NewGuid();
+                api.ApplicationId = applicationId;
+                api.CreatedOnDate = DateTime.Now;
+                _context.Add(api);
+            }
+        }
+
+        public override async Task<AGApplicationModel> CreateAsync(ApplicationCreateModel request)
+        {
+            var apis = string.IsNullOrEmpty(request.SwaggerContent) ? new List<AmApi>() : ReadApis(request.SwaggerContent);
+            var model = await base.CreateAsync(request);
+            AddApis(model.Id, apis);
+            await _context.SaveChangesAsync();
+            return await FindAsync(model.Id, true);
+        }
+
+        /// <summary>
+        /// A new document replaces the APIs whose path and method left it and adds those new to it;
+        /// the others keep their settings. Without a document the stored one stays.
+        /// </summary>
+        public override async Task<AGApplicationModel> UpdateAsync(Guid id, ApplicationUpdateModel request)
+        {
+            var stored = (await GetEntityAsync(id)).SwaggerContent;
+            request.SwaggerContent ??= stored;
+            var apis = string.IsNullOrEmpty(request.SwaggerContent) || request.SwaggerContent == stored ? null : ReadApis(request.SwaggerContent);
+            await base.UpdateAsync(id, request);
+            if (apis != null)
+            {
+                var existing = await _context.AmApis.Where(x => x.ApplicationId == id).ToListAsync();
+                _context.RemoveRange(existing.Where(x => !apis.Any(api => api.Path == x.Path && api.Method == x.Method)));
+                AddApis(id, apis.Where(api => !existing.Any(x => x.Path == api.Path && x.Method == api.Method)));
+                await _context.SaveChangesAsync();
+            }
+            return await FindAsync(id, true);
+        }
+
+        public async Task<AGApplicationModel> FindAsync(Guid id, bool includeDetail)
+        {
+            var model = await FindAsync(id);
+            if (includeDetail)
+            {
+                var apis = await _context.AmApis.Where(x => x.ApplicationId == id).OrderBy(x => x.Path).ToListAsync();
+                model.Apis = apis.Select(AutoMapperUtils.AutoMap<AmApi, BaseApiModel>).ToList();
+                model.Policy = await FindPolicyAsync(model.PolicyId);
+            }
+            return model;
+        }
+
+        public async Task<AGApplicationModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
+        {
+            return AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
+        }
+
+        public async Task<AGApplicationModel> UpdateDocumentConfigAsync(Guid id, DocumentConfigModel request)
+        {
+            return AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
+        }
+
+        public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
+        {
+            return AutoMapperUtils.AutoMap<AmApplication, ApiAdvancedConfigModel>(await GetEntityAsync(id));
+        }
+
+        public async Task<DocumentConfigModel> FindDocumentConfigAsync(Guid id)
+        {
+            return AutoMapperUtils.AutoMap<AmApplication, DocumentConfigModel>(await GetEntityAsync(id));
+        }
+
+        public Task<bool> DeployAsync(Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<FileConfiguration> DeployConfigAsync()
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<bool> ApplyConfigAsync(FileConfiguration config)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<bool> ApplyConfigAsync(FileConfiguration config, string gatewayUri)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> GetApplyConfigProcessAsync()
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> ExportOpenApiAsync(Guid id)
+        {
+            throw new NotImplementedException();
+        }
+
+        public Task<string> ExportSwaggerAsync(Guid id)
+        {
+            throw new NotImplementedException();
+        }
     }
 }

@@ -49,6 +49,20 @@ namespace GALREVAN.APIGateway.Admin.BussinessLogic
                 ?? throw new KeyNotFoundException($"{typeof(TEntity).Name.Substring(2)} {id} not found");
         }
 
+        protected async Task<TEntity> UpdateFieldsAsync<TFields>(Guid id, TFields fields)
+        {
+            var entity = await GetEntityAsync(id);
+            AutoMapperUtils.AutoMap(fields, entity);
+            await _context.SaveChangesAsync();
+            return entity;
+        }
+
+        protected async Task<PolicyModel> FindPolicyAsync(Guid? id)
+        {
+            var policy = id.HasValue ? await _context.AmPolicies.FindAsync(id.Value) : null;
+            return AutoMapperUtils.AutoMap<AmPolicy, PolicyModel>(policy);
+        }
+
         public virtual async Task<TModel> CreateAsync(TCreateModel request)
         {
             var entity = AutoMapperUtils.AutoMap<TCreateModel, TEntity>(request);
