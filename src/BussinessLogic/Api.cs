@@ -8,165 +8,164 @@ using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Common.Responses;
 
-namespace GALREVAN.APIGateway.Admin.BussinessLogic
+namespace GALREVAN.APIGateway.Admin.BussinessLogic;
+
+public class ApiUpdateModel
 {
-    public class ApiUpdateModel
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public string Path { get; set; }
+    public string Method { get; set; }
+    public string ServiceScheme { get; set; }
+    public string ServiceHostAndPorts { get; set; }
+    public string ServiceAuthorization { get; set; }
+    public Guid? PolicyId { get; set; }
+}
+
+public class ApiCreateModel : ApiUpdateModel
+{
+    public Guid ApplicationId { get; set; }
+}
+
+public class ApiModel : ApiCreateModel
+{
+    public Guid Id { get; set; }
+    public string LoadBalancerType { get; set; }
+    public int? TimeoutValue { get; set; }
+    public string RequestExample { get; set; }
+    public string ResponseExample { get; set; }
+    public DateTime CreatedOnDate { get; set; }
+    public BaseApplicationModel Application { get; set; }
+    public PolicyModel Policy { get; set; }
+}
+
+public class BaseApiModel
+{
+    public Guid Id { get; set; }
+    public Guid ApplicationId { get; set; }
+    public string Name { get; set; }
+    public string Path { get; set; }
+    public string Method { get; set; }
+}
+
+public class ExtendApiModel : BaseApiModel
+{
+    public string ApplicationName { get; set; }
+    public string UpstreamPath { get; set; }
+}
+
+public class ApiQueryModel : BaseQueryModel
+{
+    public Guid? ApplicationId { get; set; }
+}
+
+public class ApiAdvancedConfigModel
+{
+    public string LoadBalancerType { get; set; }
+    public int? TimeoutValue { get; set; }
+}
+
+public class ApiDocumentConfigModel
+{
+    public string Description { get; set; }
+    public string RequestExample { get; set; }
+    public string ResponseExample { get; set; }
+}
+
+public class ApiServiceAuthorizationModel
+{
+    public string Type { get; set; }
+    public string Username { get; set; }
+    public string Password { get; set; }
+    public string Token { get; set; }
+}
+
+public interface IApiHandler : ICrudHandler<ApiModel, BaseApiModel, ApiCreateModel, ApiUpdateModel, ApiQueryModel>
+{
+    Task<ApiModel> FindAsync(Guid id, bool includeDetail);
+    Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request);
+    Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request);
+    Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id);
+    Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id);
+    Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query);
+}
+
+public class ApiHandler : CrudHandler<AmApi, ApiModel, BaseApiModel, ApiCreateModel, ApiUpdateModel, ApiQueryModel>, IApiHandler
+{
+    public ApiHandler(AMContext context) : base(context)
     {
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public string Path { get; set; }
-        public string Method { get; set; }
-        public string ServiceScheme { get; set; }
-        public string ServiceHostAndPorts { get; set; }
-        public string ServiceAuthorization { get; set; }
-        public Guid? PolicyId { get; set; }
     }
 
-    public class ApiCreateModel : ApiUpdateModel
+    protected override IQueryable<AmApi> Filter(IQueryable<AmApi> entities, ApiQueryModel query)
     {
-        public Guid ApplicationId { get; set; }
+        return query.ApplicationId.HasValue ? entities.Where(x => x.ApplicationId == query.ApplicationId) : entities;
     }
 
-    public class ApiModel : ApiCreateModel
+    protected override IQueryable<AmApi> Search(IQueryable<AmApi> entities, string text)
     {
-        public Guid Id { get; set; }
-        public string LoadBalancerType { get; set; }
-        public int? TimeoutValue { get; set; }
-        public string RequestExample { get; set; }
-        public string ResponseExample { get; set; }
-        public DateTime CreatedOnDate { get; set; }
-        public BaseApplicationModel Application { get; set; }
-        public PolicyModel Policy { get; set; }
+        return entities.Where(x => x.Name.ToLower().Contains(text) || x.Path.ToLower().Contains(text));
     }
 
-    public class BaseApiModel
+    private async Task<AmApplication> GetApplicationAsync(Guid id)
     {
-        public Guid Id { get; set; }
-        public Guid ApplicationId { get; set; }
-        public string Name { get; set; }
-        public string Path { get; set; }
-        public string Method { get; set; }
+        return await _context.AmApplications.FindAsync(id) ?? throw new KeyNotFoundException($"Application {id} not found");
     }
 
-    public class ExtendApiModel : BaseApiModel
+    public override async Task<ApiModel> CreateAsync(ApiCreateModel request)
     {
-        public string ApplicationName { get; set; }
-        public string UpstreamPath { get; set; }
+        await GetApplicationAsync(request.ApplicationId);
+        return await base.CreateAsync(request);
     }
 
-    public class ApiQueryModel : BaseQueryModel
+    public async Task<ApiModel> FindAsync(Guid id, bool includeDetail)
     {
-        public Guid? ApplicationId { get; set; }
-    }
-
-    public class ApiAdvancedConfigModel
-    {
-        public string LoadBalancerType { get; set; }
-        public int? TimeoutValue { get; set; }
-    }
-
-    public class ApiDocumentConfigModel
-    {
-        public string Description { get; set; }
-        public string RequestExample { get; set; }
-        public string ResponseExample { get; set; }
-    }
-
-    public class ApiServiceAuthorizationModel
-    {
-        public string Type { get; set; }
-        public string Username { get; set; }
-        public string Password { get; set; }
-        public string Token { get; set; }
-    }
-
-    public interface IApiHandler : ICrudHandler<ApiModel, BaseApiModel, ApiCreateModel, ApiUpdateModel, ApiQueryModel>
-    {
-        Task<ApiModel> FindAsync(Guid id, bool includeDetail);
-        Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request);
-        Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request);
-        Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id);
-        Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id);
-        Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query);
-    }
-
-    public class ApiHandler : CrudHandler<AmApi, ApiModel, BaseApiModel, ApiCreateModel, ApiUpdateModel, ApiQueryModel>, IApiHandler
-    {
-        public ApiHandler(AMContext context) : base(context)
+        var model = await FindAsync(id);
+        if (includeDetail)
         {
+            model.Application = AutoMapperUtils.AutoMap<AmApplication, BaseApplicationModel>(await GetApplicationAsync(model.ApplicationId));
+            model.Policy = await FindPolicyAsync(model.PolicyId);
         }
+        return model;
+    }
 
-        protected override IQueryable<AmApi> Filter(IQueryable<AmApi> entities, ApiQueryModel query)
-        {
-            return query.ApplicationId.HasValue ? entities.Where(x => x.ApplicationId == query.ApplicationId) : entities;
-        }
+    public async Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
+    {
+        return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await UpdateFieldsAsync(id, request));
+    }
 
-        protected override IQueryable<AmApi> Search(IQueryable<AmApi> entities, string text)
-        {
-            return entities.Where(x => x.Name.ToLower().Contains(text) || x.Path.ToLower().Contains(text));
-        }
+    public async Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request)
+    {
+        return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await UpdateFieldsAsync(id, request));
+    }
 
-        private async Task<AmApplication> GetApplicationAsync(Guid id)
-        {
-            return await _context.AmApplications.FindAsync(id) ?? throw new KeyNotFoundException($"Application {id} not found");
-        }
+    public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
+    {
+        return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await GetEntityAsync(id));
+    }
 
-        public override async Task<ApiModel> CreateAsync(ApiCreateModel request)
-        {
-            await GetApplicationAsync(request.ApplicationId);
-            return await base.CreateAsync(request);
-        }
+    public async Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id)
+    {
+        return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await GetEntityAsync(id));
+    }
 
-        public async Task<ApiModel> FindAsync(Guid id, bool includeDetail)
+    public async Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query)
+    {
+        var page = await GetPageAsync(query);
+        var applicationIds = page.Content.Select(x => x.ApplicationId).ToList();
+        var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
+        return new Pagination<ExtendApiModel>
         {
-            var model = await FindAsync(id);
-            if (includeDetail)
+            Content = page.Content.Select(api =>
             {
-                model.Application = AutoMapperUtils.AutoMap<AmApplication, BaseApplicationModel>(await GetApplicationAsync(model.ApplicationId));
-                model.Policy = await FindPolicyAsync(model.PolicyId);
-            }
-            return model;
-        }
-
-        public async Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
-        {
-            return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await UpdateFieldsAsync(id, request));
-        }
-
-        public async Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request)
-        {
-            return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await UpdateFieldsAsync(id, request));
-        }
-
-        public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
-        {
-            return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await GetEntityAsync(id));
-        }
-
-        public async Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id)
-        {
-            return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await GetEntityAsync(id));
-        }
-
-        public async Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query)
-        {
-            var page = await GetPageAsync(query);
-            var applicationIds = page.Content.Select(x => x.ApplicationId).ToList();
-            var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
-            return new Pagination<ExtendApiModel>
-            {
-                Content = page.Content.Select(api =>
-                {
-                    var model = AutoMapperUtils.AutoMap<BaseApiModel, ExtendApiModel>(api);
-                    model.ApplicationName = applications[api.ApplicationId].Name;
-                    model.UpstreamPath = applications[api.ApplicationId].BasePath + api.Path;
-                    return model;
-                }).ToList(),
-                Page = page.Page,
-                Size = page.Size,
-                TotalElements = page.TotalElements,
-                TotalPages = page.TotalPages
-            };
-        }
+                var model = AutoMapperUtils.AutoMap<BaseApiModel, ExtendApiModel>(api);
+                model.ApplicationName = applications[api.ApplicationId].Name;
+                model.UpstreamPath = applications[api.ApplicationId].BasePath + api.Path;
+                return model;
+            }).ToList(),
+            Page = page.Page,
+            Size = page.Size,
+            TotalElements = page.TotalElements,
+            TotalPages = page.TotalPages
+        };
     }
 }

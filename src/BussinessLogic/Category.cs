@@ -7,67 +7,66 @@ using GALREVAN.APIGateway.Admin.Infrastructure;
 using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 using GALREVAN.Framework.Common;
 
-namespace GALREVAN.APIGateway.Admin.BussinessLogic
+namespace GALREVAN.APIGateway.Admin.BussinessLogic;
+
+public class CategoryUpdateModel
 {
-    public class CategoryUpdateModel
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public Guid? ParentId { get; set; }
+}
+
+public class CategoryCreateModel : CategoryUpdateModel
+{
+}
+
+public class CategoryModel : CategoryUpdateModel
+{
+    public Guid Id { get; set; }
+    public List<CategoryModel> Children { get; set; }
+}
+
+public class CategoryQueryModel : BaseQueryModel
+{
+    public Guid? ParentId { get; set; }
+}
+
+public interface ICategoryHandler : ICrudHandler<CategoryModel, CategoryModel, CategoryCreateModel, CategoryUpdateModel, CategoryQueryModel>
+{
+    Task<List<CategoryModel>> GetTreeAsync(CategoryQueryModel query);
+    Task<bool> RegisterApplicationAsync(Guid id, List<Guid> applicationIds);
+}
+
+public class CategoryHandler : CrudHandler<AmCategory, CategoryModel, CategoryModel, CategoryCreateModel, CategoryUpdateModel, CategoryQueryModel>, ICategoryHandler
+{
+    public CategoryHandler(AMContext context) : base(context)
     {
-        public string Name { get; set; }
-        public string Description { get; set; }
-        public Guid? ParentId { get; set; }
     }
 
-    public class CategoryCreateModel : CategoryUpdateModel
+    protected override IQueryable<AmCategory> Filter(IQueryable<AmCategory> entities, CategoryQueryModel query)
     {
+        return query.ParentId.HasValue ? entities.Where(x => x.ParentId == query.ParentId) : entities;
     }
 
-    public class CategoryModel : CategoryUpdateModel
+    public async Task<List<CategoryModel>> GetTreeAsync(CategoryQueryModel query)
     {
-        public Guid Id { get; set; }
-        public List<CategoryModel> Children { get; set; }
-    }
-
-    public class CategoryQueryModel : BaseQueryModel
-    {
-        public Guid? ParentId { get; set; }
-    }
-
-    public interface ICategoryHandler : ICrudHandler<CategoryModel, CategoryModel, CategoryCreateModel, CategoryUpdateModel, CategoryQueryModel>
-    {
-        Task<List<CategoryModel>> GetTreeAsync(CategoryQueryModel query);
-        Task<bool> RegisterApplicationAsync(Guid id, List<Guid> applicationIds);
-    }
-
-    public class CategoryHandler : CrudHandler<AmCategory, CategoryModel, CategoryModel, CategoryCreateModel, CategoryUpdateModel, CategoryQueryModel>, ICategoryHandler
-    {
-        public CategoryHandler(AMContext context) : base(context)
+        var categories = await GetListAsync(query);
+        foreach (var category in categories)
         {
+            category.Children = categories.Where(x => x.ParentId == category.Id).ToList();
         }
+        return categories.Where(x => !categories.Any(parent => parent.Id == x.ParentId)).ToList();
+    }
 
-        protected override IQueryable<AmCategory> Filter(IQueryable<AmCategory> entities, CategoryQueryModel query)
+    public async Task<bool> RegisterApplicationAsync(Guid id, List<Guid> applicationIds)
+    {
+        await GetEntityAsync(id);
+        var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToListAsync();
+        foreach (var application in applications)
         {
-            return query.ParentId.HasValue ? entities.Where(x => x.ParentId == query.ParentId) : entities;
+            application.CategoryId = id;
         }
-
-        public async Task<List<CategoryModel>> GetTreeAsync(CategoryQueryModel query)
-        {
-            var categories = await GetListAsync(query);
-            foreach (var category in categories)
-            {
-                category.Children = categories.Where(x => x.ParentId == category.Id).ToList();
-            }
-            return categories.Where(x => !categories.Any(parent => parent.Id == x.ParentId)).ToList();
-        }
-
-        public async Task<bool> RegisterApplicationAsync(Guid id, List<Guid> applicationIds)
-        {
-            await GetEntityAsync(id);
-            var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToListAsync();
-            foreach (var application in applications)
-            {
-                application.CategoryId = id;
-            }
-            await _context.SaveChangesAsync();
-            return true;
-        }
+        await _context.SaveChangesAsync();
+        return true;
     }
 }

@@ -3,43 +3,42 @@ using Microsoft.EntityFrameworkCore;
 using GALREVAN.APIGateway.Admin.Infrastructure;
 using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 
-namespace GALREVAN.APIGateway.Admin.BussinessLogic
+namespace GALREVAN.APIGateway.Admin.BussinessLogic;
+
+public interface IGlobalConfigHandler
 {
-    public interface IGlobalConfigHandler
+    Task<AmGlobalConfig> GetAsync();
+    Task<AmGlobalConfig> SetAsync(AmGlobalConfig config);
+}
+
+public class GlobalConfigHandler : IGlobalConfigHandler
+{
+    private readonly AMContext _context;
+
+    public GlobalConfigHandler(AMContext context)
     {
-        Task<AmGlobalConfig> GetAsync();
-        Task<AmGlobalConfig> SetAsync(AmGlobalConfig config);
+        _context = context;
     }
 
-    public class GlobalConfigHandler : IGlobalConfigHandler
+    public async Task<AmGlobalConfig> GetAsync()
     {
-        private readonly AMContext _context;
+        return await _context.AmGlobalConfigs.AsNoTracking().FirstOrDefaultAsync() ?? new AmGlobalConfig();
+    }
 
-        public GlobalConfigHandler(AMContext context)
+    public async Task<AmGlobalConfig> SetAsync(AmGlobalConfig config)
+    {
+        var current = await _context.AmGlobalConfigs.FirstOrDefaultAsync();
+        if (current == null)
         {
-            _context = context;
+            config.Id = 0;
+            _context.Add(config);
         }
-
-        public async Task<AmGlobalConfig> GetAsync()
+        else
         {
-            return await _context.AmGlobalConfigs.AsNoTracking().FirstOrDefaultAsync() ?? new AmGlobalConfig();
+            config.Id = current.Id;
+            _context.Entry(current).CurrentValues.SetValues(config);
         }
-
-        public async Task<AmGlobalConfig> SetAsync(AmGlobalConfig config)
-        {
-            var current = await _context.AmGlobalConfigs.FirstOrDefaultAsync();
-            if (current == null)
-            {
-                config.Id = 0;
-                _context.Add(config);
-            }
-            else
-            {
-                config.Id = current.Id;
-                _context.Entry(current).CurrentValues.SetValues(config);
-            }
-            await _context.SaveChangesAsync();
-            return config;
-        }
+        await _context.SaveChangesAsync();
+        return config;
     }
 }

@@ -1,39 +1,38 @@
 using Microsoft.EntityFrameworkCore;
 
-namespace GALREVAN.APIGateway.Admin.Infrastructure.Context.AM
+namespace GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
+
+public class AMContext : DbContext
 {
-    public class AMContext : DbContext
+    public AMContext(DbContextOptions<AMContext> options) : base(options)
     {
-        public AMContext(DbContextOptions<AMContext> options) : base(options)
-        {
-        }
+    }
 
-        public DbSet<AmApplication> AmApplications { get; set; }
-        public DbSet<AmApi> AmApis { get; set; }
-        public DbSet<AmCategory> AmCategories { get; set; }
-        public DbSet<AmPolicy> AmPolicies { get; set; }
-        public DbSet<AmSubscriber> AmSubscribers { get; set; }
-        public DbSet<AmToken> AmTokens { get; set; }
-        public DbSet<AmSubscriberApplication> AmSubscriberApplications { get; set; }
-        public DbSet<AmSubscriberApi> AmSubscriberApis { get; set; }
-        public DbSet<AmGlobalConfig> AmGlobalConfigs { get; set; }
+    public DbSet<AmApplication> AmApplications { get; set; }
+    public DbSet<AmApi> AmApis { get; set; }
+    public DbSet<AmCategory> AmCategories { get; set; }
+    public DbSet<AmPolicy> AmPolicies { get; set; }
+    public DbSet<AmSubscriber> AmSubscribers { get; set; }
+    public DbSet<AmToken> AmTokens { get; set; }
+    public DbSet<AmSubscriberApplication> AmSubscriberApplications { get; set; }
+    public DbSet<AmSubscriberApi> AmSubscriberApis { get; set; }
+    public DbSet<AmGlobalConfig> AmGlobalConfigs { get; set; }
 
-        protected override void OnModelCreating(ModelBuilder modelBuilder)
+    protected override void OnModelCreating(ModelBuilder modelBuilder)
+    {
+        // Cascades: an application takes its APIs, and every record takes its links.
+        modelBuilder.Entity<AmApi>().HasOne<AmApplication>().WithMany().HasForeignKey(x => x.ApplicationId);
+        modelBuilder.Entity<AmSubscriberApplication>(e =>
         {
-            // Cascades: an application takes its APIs, and every record takes its links.
-            modelBuilder.Entity<AmApi>().HasOne<AmApplication>().WithMany().HasForeignKey(x => x.ApplicationId);
-            modelBuilder.Entity<AmSubscriberApplication>(e =>
-            {
-                e.HasKey(x => new { x.SubscriberId, x.ApplicationId });
-                e.HasOne<AmSubscriber>().WithMany().HasForeignKey(x => x.SubscriberId);
-                e.HasOne<AmApplication>().WithMany().HasForeignKey(x => x.ApplicationId);
-            });
-            modelBuilder.Entity<AmSubscriberApi>(e =>
-            {
-                e.HasKey(x => new { x.SubscriberId, x.ApiId });
-                e.HasOne<AmSubscriber>().WithMany().HasForeignKey(x => x.SubscriberId);
-                e.HasOne<AmApi>().WithMany().HasForeignKey(x => x.ApiId);
-            });
-        }
+            e.HasKey(x => new { x.SubscriberId, x.ApplicationId });
+            e.HasOne<AmSubscriber>().WithMany().HasForeignKey(x => x.SubscriberId);
+            e.HasOne<AmApplication>().WithMany().HasForeignKey(x => x.ApplicationId);
+        });
+        modelBuilder.Entity<AmSubscriberApi>(e =>
+        {
+            e.HasKey(x => new { x.SubscriberId, x.ApiId });
+            e.HasOne<AmSubscriber>().WithMany().HasForeignKey(x => x.SubscriberId);
+            e.HasOne<AmApi>().WithMany().HasForeignKey(x => x.ApiId);
+        });
     }
 }

@@ -1,0 +1,33 @@
+using System;
+using System.Collections.Concurrent;
+using AutoMapper;
+
+namespace GALREVAN.Framework.Common;
+
+public static class AutoMapperUtils
+{
+    private static readonly ConcurrentDictionary<(Type, Type), IMapper> _mappers = new ConcurrentDictionary<(Type, Type), IMapper>();
+
+    private static IMapper GetMapper<TSource, TDestination>()
+    {
+        return _mappers.GetOrAdd((typeof(TSource), typeof(TDestination)),
+            _ => new MapperConfiguration(cfg => cfg.CreateMap<TSource, TDestination>()).CreateMapper());
+    }
+
+    public static TDestination AutoMap<TSource, TDestination>(TSource source)
+    {
+        return GetMapper<TSource, TDestination>().Map<TDestination>(source);
+    }
+
+    public static TDestination AutoMap<TSource, TDestination>(TSource source, TDestination destination)
+    {
+        return GetMapper<TSource, TDestination>().Map(source, destination);
+    }
+}
+
+public class BaseQueryModel
+{
+    public int Page { get; set; } = 1;
+    public int Size { get; set; } = 20;
+    public string FullTextSearch { get; set; }
+}
