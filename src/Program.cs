@@ -1,8 +1,8 @@
+using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using GALREVAN.APIGateway.Admin.BussinessLogic;
 using GALREVAN.APIGateway.Admin.Infrastructure.Context.AM;
 
 namespace GALREVAN.APIGateway.Admin;
@@ -16,12 +16,10 @@ public class Program
         builder.Services.AddDbContext<AMContext>((services, options) =>
             options.UseSqlite(services.GetRequiredService<IConfiguration>().GetConnectionString("AM")));
         builder.Services.AddHttpClient();
-        builder.Services.AddScoped<IGlobalConfigHandler, GlobalConfigHandler>();
-        builder.Services.AddScoped<IPolicyHandler, PolicyHandler>();
-        builder.Services.AddScoped<ITokenHandler, TokenHandler>();
-        builder.Services.AddScoped<ICategoryHandler, CategoryHandler>();
-        builder.Services.AddScoped<IApplicationHandler, ApplicationHandler>();
-        builder.Services.AddScoped<IApiHandler, ApiHandler>();
+        foreach (var handler in typeof(Program).Assembly.GetTypes().Where(x => x.Name.EndsWith("Handler") && !x.IsAbstract && !x.IsInterface))
+        {
+            builder.Services.AddScoped(handler.GetInterface("I" + handler.Name), handler);
+        }
 
         var app = builder.Build();
         using (var scope = app.Services.CreateScope())

@@ -140,7 +140,7 @@ namespace GALREVAN.APIGateway.Admin.Controllers
         [Route("{id}/register_api")]
         public async Task<ActionResult<bool>> UnRegisterApiAsync([FromRoute] Guid id, [FromQuery] Guid apiId)
         {
-            return await _handler.UnRegisterApplicationAsync(id, apiId);
+            return await _handler.UnRegisterApiAsync(id, apiId);
         }
 
         /// <summary>

@@ -1,15 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Net.Http.Json;
-using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Mvc.Testing;
-using Xunit;
-using GALREVAN.APIGateway.Admin;
 using GALREVAN.StandIn;
 
 namespace GALREVAN.APIGateway.Admin.Tests;
@@ -35,7 +24,11 @@ public class StandInFixture : IAsyncLifetime
 
 public abstract class AdminTests : IClassFixture<AdminFactory>
 {
-    protected readonly HttpClient _client;
+    protected const string Applications = "/api/v1/am/application";
+    protected const string Apis = "/api/v1/am/api";
+    public const string Pets = "{'swagger':'2.0','info':{'title':'Pets','version':'1'},'paths':"
+        + "{'/pets':{'get':{'operationId':'listPets'},'post':{'summary':'Add pet'}},'/pets/{id}':{'get':{}}}}";
+    protected HttpClient _client;
 
     protected AdminTests(AdminFactory factory)
     {
@@ -56,4 +49,9 @@ public abstract class AdminTests : IClassFixture<AdminFactory>
     protected Task<T> PutAsync<T>(string url, object body = null) => SendAsync<T>(HttpMethod.Put, url, body);
 
     protected Task<T> DeleteAsync<T>(string url) => SendAsync<T>(HttpMethod.Delete, url);
+
+    protected Task<AGApplicationModel> CreateApplicationAsync(string name, string document = null)
+    {
+        return PostAsync<AGApplicationModel>(Applications, new { Name = name, BasePath = "/" + name, SwaggerContent = document });
+    }
 }

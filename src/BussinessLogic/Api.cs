@@ -96,24 +96,15 @@ public class ApiHandler : CrudHandler<AmApi, ApiModel, BaseApiModel, ApiCreateMo
     {
     }
 
-    protected override IQueryable<AmApi> Filter(IQueryable<AmApi> entities, ApiQueryModel query)
-    {
-        return query.ApplicationId.HasValue ? entities.Where(x => x.ApplicationId == query.ApplicationId) : entities;
-    }
+    protected override IQueryable<AmApi> Filter(IQueryable<AmApi> entities, ApiQueryModel query) =>
+        query.ApplicationId.HasValue ? entities.Where(x => x.ApplicationId == query.ApplicationId) : entities;
 
-    protected override IQueryable<AmApi> Search(IQueryable<AmApi> entities, string text)
-    {
-        return entities.Where(x => x.Name.ToLower().Contains(text) || x.Path.ToLower().Contains(text));
-    }
-
-    private async Task<AmApplication> GetApplicationAsync(Guid id)
-    {
-        return await _context.AmApplications.FindAsync(id) ?? throw new KeyNotFoundException($"Application {id} not found");
-    }
+    protected override IQueryable<AmApi> Search(IQueryable<AmApi> entities, string text) =>
+        entities.Where(x => x.Name.ToLower().Contains(text) || x.Path.ToLower().Contains(text));
 
     public override async Task<ApiModel> CreateAsync(ApiCreateModel request)
     {
-        await GetApplicationAsync(request.ApplicationId);
+        await FindEntityAsync<AmApplication>(request.ApplicationId);
         return await base.CreateAsync(request);
     }
 
@@ -122,50 +113,36 @@ public class ApiHandler : CrudHandler<AmApi, ApiModel, BaseApiModel, ApiCreateMo
         var model = await FindAsync(id);
         if (includeDetail)
         {
-            model.Application = AutoMapperUtils.AutoMap<AmApplication, BaseApplicationModel>(await GetApplicationAsync(model.ApplicationId));
+            model.Application = AutoMapperUtils.AutoMap<AmApplication, BaseApplicationModel>(await FindEntityAsync<AmApplication>(model.ApplicationId));
             model.Policy = await FindPolicyAsync(model.PolicyId);
         }
         return model;
     }
 
-    public async Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
-    {
-        return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await UpdateFieldsAsync(id, request));
-    }
+    public async Task<ApiAdvancedConfigModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request) =>
+        AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await UpdateFieldsAsync(id, request));
 
-    public async Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request)
-    {
-        return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await UpdateFieldsAsync(id, request));
-    }
+    public async Task<ApiDocumentConfigModel> UpdateDocumentConfigAsync(Guid id, ApiDocumentConfigModel request) =>
+        AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await UpdateFieldsAsync(id, request));
 
-    public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
-    {
-        return AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await GetEntityAsync(id));
-    }
+    public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id) =>
+        AutoMapperUtils.AutoMap<AmApi, ApiAdvancedConfigModel>(await GetEntityAsync(id));
 
-    public async Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id)
-    {
-        return AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await GetEntityAsync(id));
-    }
+    public async Task<ApiDocumentConfigModel> FindDocumentConfigAsync(Guid id) =>
+        AutoMapperUtils.AutoMap<AmApi, ApiDocumentConfigModel>(await GetEntityAsync(id));
 
     public async Task<Pagination<ExtendApiModel>> GetPageExtendAsync(ApiQueryModel query)
     {
         var page = await GetPageAsync(query);
-        var applicationIds = page.Content.Select(x => x.ApplicationId).ToList();
-        var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToDictionaryAsync(x => x.Id);
-        return new Pagination<ExtendApiModel>
+        var extended = new Pagination<ExtendApiModel> { Content = new(), Page = page.Page, Size = page.Size, TotalElements = page.TotalElements, TotalPages = page.TotalPages };
+        foreach (var api in page.Content)
         {
-            Content = page.Content.Select(api =>
-            {
-                var model = AutoMapperUtils.AutoMap<BaseApiModel, ExtendApiModel>(api);
-                model.ApplicationName = applications[api.ApplicationId].Name;
-                model.UpstreamPath = applications[api.ApplicationId].BasePath + api.Path;
-                return model;
-            }).ToList(),
-            Page = page.Page,
-            Size = page.Size,
-            TotalElements = page.TotalElements,
-            TotalPages = page.TotalPages
-        };
+            var application = await _context.AmApplications.FindAsync(api.ApplicationId);
+            var model = AutoMapperUtils.AutoMap<BaseApiModel, ExtendApiModel>(api);
+            model.ApplicationName = application.Name;
+            model.UpstreamPath = application.BasePath + api.Path;
+            extended.Content.Add(model);
+        }
+        return extended;
     }
 }

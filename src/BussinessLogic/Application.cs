@@ -92,7 +92,6 @@ public interface IApplicationHandler : ICrudHandler<AGApplicationModel, BaseAppl
 
 public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel, BaseApplicationModel, ApplicationCreateModel, ApplicationUpdateModel, ApplicationQueryModel>, IApplicationHandler
 {
-    // Kept for the whole process, so that any request can read the last apply's progress.
     private static string _applyProcess = "No configuration has been applied yet.";
     private readonly IGlobalConfigHandler _globalConfigHandler;
     private readonly IHttpClientFactory _httpClientFactory;
@@ -103,85 +102,65 @@ public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel,
         _httpClientFactory = httpClientFactory;
     }
 
-    protected override IQueryable<AmApplication> Filter(IQueryable<AmApplication> entities, ApplicationQueryModel query)
-    {
-        return query.CategoryId.HasValue ? entities.Where(x => x.CategoryId == query.CategoryId) : entities;
-    }
+    protected override IQueryable<AmApplication> Filter(IQueryable<AmApplication> entities, ApplicationQueryModel query) =>
+        query.CategoryId.HasValue ? entities.Where(x => x.CategoryId == query.CategoryId) : entities;
 
-    protected override IQueryable<AmApplication> Search(IQueryable<AmApplication> entities, string text)
-    {
-        return entities.Where(x => x.Name.ToLower().Contains(text) || x.BasePath.ToLower().Contains(text));
-    }
+    protected override IQueryable<AmApplication> Search(IQueryable<AmApplication> entities, string text) =>
+        entities.Where(x => x.Name.ToLower().Contains(text) || x.BasePath.ToLower().Contains(text));
 
     private static OpenApiDocument ReadDocument(string content)
     {
-        OpenApiDocument document = null;
-        var diagnostic = new OpenApiDiagnostic();
         try
         {
-            document = new OpenApiStringReader().Read(content, out diagnostic);
+            var document = new OpenApiStringReader().Read(content, out var diagnostic);
+            return document.Paths.Count > 0 || diagnostic.Errors.Count == 0
+                ? document
+                : throw new FormatException(string.Join("; ", diagnostic.Errors.Select(x => x.Message)));
         }
         catch (Exception exception)
         {
-            diagnostic.Errors.Add(new OpenApiError("", exception.Message));
+            throw new ArgumentException("The Swagger/OpenAPI document can't be read: " + exception.Message);
         }
-        if (document?.Paths == null || diagnostic.Errors.Count > 0 && document.Paths.Count == 0)
-        {
-            throw new ArgumentException("The Swagger/OpenAPI document can't be read: " + string.Join("; ", diagnostic.Errors.Select(x => x.Message)));
-        }
-        return document;
     }
 
     private static List<AmApi> ReadApis(string content)
     {
-        return ReadDocument(content).Paths.SelectMany(path => path.Value.Operations.Select(operation =>
+        return string.IsNullOrEmpty(content) ? null : ReadDocument(content).Paths.SelectMany(path => path.Value.Operations.Select(operation =>
         {
             var method = operation.Key.ToString().ToUpper();
-            return new AmApi
-            {
-                Name = operation.Value.OperationId ?? operation.Value.Summary ?? $"{method} {path.Key}",
-                Path = path.Key,
-                Method = method,
-                Description = operation.Value.Description
-            };
+            var name = operation.Value.OperationId ?? operation.Value.Summary ?? $"{method} {path.Key}";
+            return new AmApi { Name = name, Path = path.Key, Method = method, Description = operation.Value.Description };
         })).ToList();
-    }
-
-    private void AddApis(Guid applicationId, IEnumerable<AmApi> apis)
-    {
-        foreach (var api in apis)
-        {
-            api.Id = Guid.NewGuid();
-            api.ApplicationId = applicationId;
-            api.CreatedOnDate = DateTime.Now;
-            _context.Add(api);
-        }
     }
 
     public override async Task<AGApplicationModel> CreateAsync(ApplicationCreateModel request)
     {
-        var apis = string.IsNullOrEmpty(request.SwaggerContent) ? new List<AmApi>() : ReadApis(request.SwaggerContent);
-        var model = await base.CreateAsync(request);
-        AddApis(model.Id, apis);
-        await _context.SaveChangesAsync();
-        return await FindAsync(model.Id, true);
+        var apis = ReadApis(request.SwaggerContent);
+        return await UpdateApisAsync((await base.CreateAsync(request)).Id, apis);
     }
 
-    /// <summary>
-    /// A new document replaces the APIs whose path and method left it and adds those new to it;
-    /// the others keep their settings. Without a document the stored one stays.
-    /// </summary>
     public override async Task<AGApplicationModel> UpdateAsync(Guid id, ApplicationUpdateModel request)
     {
         var stored = (await GetEntityAsync(id)).SwaggerContent;
         request.SwaggerContent ??= stored;
-        var apis = string.IsNullOrEmpty(request.SwaggerContent) || request.SwaggerContent == stored ? null : ReadApis(request.SwaggerContent);
+        var apis = request.SwaggerContent == stored ? null : ReadApis(request.SwaggerContent);
         await base.UpdateAsync(id, request);
+        return await UpdateApisAsync(id, apis);
+    }
+
+    private async Task<AGApplicationModel> UpdateApisAsync(Guid id, List<AmApi> apis)
+    {
         if (apis != null)
         {
             var existing = await _context.AmApis.Where(x => x.ApplicationId == id).ToListAsync();
             _context.RemoveRange(existing.Where(x => !apis.Any(api => api.Path == x.Path && api.Method == x.Method)));
-            AddApis(id, apis.Where(api => !existing.Any(x => x.Path == api.Path && x.Method == api.Method)));
+            foreach (var api in apis.Where(api => !existing.Any(x => x.Path == api.Path && x.Method == api.Method)))
+            {
+                api.Id = Guid.NewGuid();
+                api.ApplicationId = id;
+                api.CreatedOnDate = DateTime.Now;
+                _context.Add(api);
+            }
             await _context.SaveChangesAsync();
         }
         return await FindAsync(id, true);
@@ -192,32 +171,24 @@ public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel,
         var model = await FindAsync(id);
         if (includeDetail)
         {
-            var apis = await _context.AmApis.Where(x => x.ApplicationId == id).OrderBy(x => x.Path).ToListAsync();
+            var apis = await _context.AmApis.Where(x => x.ApplicationId == id).ToListAsync();
             model.Apis = apis.Select(AutoMapperUtils.AutoMap<AmApi, BaseApiModel>).ToList();
             model.Policy = await FindPolicyAsync(model.PolicyId);
         }
         return model;
     }
 
-    public async Task<AGApplicationModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request)
-    {
-        return AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
-    }
+    public async Task<AGApplicationModel> UpdateAdvancedConfigAsync(Guid id, ApiAdvancedConfigModel request) =>
+        AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
 
-    public async Task<AGApplicationModel> UpdateDocumentConfigAsync(Guid id, DocumentConfigModel request)
-    {
-        return AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
-    }
+    public async Task<AGApplicationModel> UpdateDocumentConfigAsync(Guid id, DocumentConfigModel request) =>
+        AutoMapperUtils.AutoMap<AmApplication, AGApplicationModel>(await UpdateFieldsAsync(id, request));
 
-    public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id)
-    {
-        return AutoMapperUtils.AutoMap<AmApplication, ApiAdvancedConfigModel>(await GetEntityAsync(id));
-    }
+    public async Task<ApiAdvancedConfigModel> FindAdvancedConfigAsync(Guid id) =>
+        AutoMapperUtils.AutoMap<AmApplication, ApiAdvancedConfigModel>(await GetEntityAsync(id));
 
-    public async Task<DocumentConfigModel> FindDocumentConfigAsync(Guid id)
-    {
-        return AutoMapperUtils.AutoMap<AmApplication, DocumentConfigModel>(await GetEntityAsync(id));
-    }
+    public async Task<DocumentConfigModel> FindDocumentConfigAsync(Guid id) =>
+        AutoMapperUtils.AutoMap<AmApplication, DocumentConfigModel>(await GetEntityAsync(id));
 
     public async Task<bool> DeployAsync(Guid id)
     {
@@ -226,14 +197,10 @@ public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel,
         return true;
     }
 
-    /// <summary>
-    /// One route per API of each deployed application; each setting is the API's where it has
-    /// its own, else the application's.
-    /// </summary>
     public async Task<FileConfiguration> DeployConfigAsync()
     {
         var applications = await _context.AmApplications.Where(x => x.IsDeployed).ToDictionaryAsync(x => x.Id);
-        var apis = await _context.AmApis.Where(x => applications.Keys.Contains(x.ApplicationId)).OrderBy(x => x.Path).ToListAsync();
+        var apis = await _context.AmApis.Where(x => applications.Keys.Contains(x.ApplicationId)).ToListAsync();
         var policies = await _context.AmPolicies.ToDictionaryAsync(x => x.Id);
         var config = new FileConfiguration();
         config.GlobalConfiguration.BaseUrl = (await _globalConfigHandler.GetAsync()).BaseUrl;
@@ -288,15 +255,11 @@ public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel,
         return header == null ? null : new Dictionary<string, string> { ["Authorization"] = header };
     }
 
-    public async Task<bool> ApplyConfigAsync(FileConfiguration config)
-    {
-        return await ApplyAsync(config, (await _globalConfigHandler.GetAsync()).GatewayUris);
-    }
+    public async Task<bool> ApplyConfigAsync(FileConfiguration config) =>
+        await ApplyAsync(config, (await _globalConfigHandler.GetAsync()).GatewayUris);
 
-    public async Task<bool> ApplyConfigAsync(FileConfiguration config, string gatewayUri)
-    {
-        return await ApplyAsync(config, new List<string> { gatewayUri });
-    }
+    public async Task<bool> ApplyConfigAsync(FileConfiguration config, string gatewayUri) =>
+        await ApplyAsync(config, new List<string> { gatewayUri });
 
     private async Task<bool> ApplyAsync(FileConfiguration config, List<string> gatewayUris)
     {
@@ -324,20 +287,11 @@ public class ApplicationHandler : CrudHandler<AmApplication, AGApplicationModel,
         return outcomes.All(x => x.EndsWith(": OK"));
     }
 
-    public Task<string> GetApplyConfigProcessAsync()
-    {
-        return Task.FromResult(_applyProcess);
-    }
+    public Task<string> GetApplyConfigProcessAsync() => Task.FromResult(_applyProcess);
 
-    public Task<string> ExportOpenApiAsync(Guid id)
-    {
-        return ExportAsync(id, OpenApiSpecVersion.OpenApi3_0);
-    }
+    public Task<string> ExportOpenApiAsync(Guid id) => ExportAsync(id, OpenApiSpecVersion.OpenApi3_0);
 
-    public Task<string> ExportSwaggerAsync(Guid id)
-    {
-        return ExportAsync(id, OpenApiSpecVersion.OpenApi2_0);
-    }
+    public Task<string> ExportSwaggerAsync(Guid id) => ExportAsync(id, OpenApiSpecVersion.OpenApi2_0);
 
     private async Task<string> ExportAsync(Guid id, OpenApiSpecVersion version)
     {

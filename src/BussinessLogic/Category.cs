@@ -43,10 +43,8 @@ public class CategoryHandler : CrudHandler<AmCategory, CategoryModel, CategoryMo
     {
     }
 
-    protected override IQueryable<AmCategory> Filter(IQueryable<AmCategory> entities, CategoryQueryModel query)
-    {
-        return query.ParentId.HasValue ? entities.Where(x => x.ParentId == query.ParentId) : entities;
-    }
+    protected override IQueryable<AmCategory> Filter(IQueryable<AmCategory> entities, CategoryQueryModel query) =>
+        query.ParentId.HasValue ? entities.Where(x => x.ParentId == query.ParentId) : entities;
 
     public async Task<List<CategoryModel>> GetTreeAsync(CategoryQueryModel query)
     {
@@ -61,12 +59,7 @@ public class CategoryHandler : CrudHandler<AmCategory, CategoryModel, CategoryMo
     public async Task<bool> RegisterApplicationAsync(Guid id, List<Guid> applicationIds)
     {
         await GetEntityAsync(id);
-        var applications = await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ToListAsync();
-        foreach (var application in applications)
-        {
-            application.CategoryId = id;
-        }
-        await _context.SaveChangesAsync();
+        await _context.AmApplications.Where(x => applicationIds.Contains(x.Id)).ExecuteUpdateAsync(x => x.SetProperty(application => application.CategoryId, id));
         return true;
     }
 }

@@ -33,21 +33,14 @@ public abstract class CrudHandler<TEntity, TModel, TListModel, TCreateModel, TUp
         _context = context;
     }
 
-    protected virtual IQueryable<TEntity> Filter(IQueryable<TEntity> entities, TQueryModel query)
-    {
-        return entities;
-    }
+    protected virtual IQueryable<TEntity> Filter(IQueryable<TEntity> entities, TQueryModel query) => entities;
 
-    protected virtual IQueryable<TEntity> Search(IQueryable<TEntity> entities, string text)
-    {
-        return entities.Where(x => x.Name.ToLower().Contains(text));
-    }
+    protected virtual IQueryable<TEntity> Search(IQueryable<TEntity> entities, string text) => entities.Where(x => x.Name.ToLower().Contains(text));
 
-    protected async Task<TEntity> GetEntityAsync(Guid id)
-    {
-        return await _context.Set<TEntity>().FindAsync(id)
-            ?? throw new KeyNotFoundException($"{typeof(TEntity).Name.Substring(2)} {id} not found");
-    }
+    protected async Task<T> FindEntityAsync<T>(Guid id) where T : AmEntity =>
+        await _context.Set<T>().FindAsync(id) ?? throw new KeyNotFoundException($"{typeof(T).Name.Substring(2)} {id} not found");
+
+    protected Task<TEntity> GetEntityAsync(Guid id) => FindEntityAsync<TEntity>(id);
 
     protected async Task<TEntity> UpdateFieldsAsync<TFields>(Guid id, TFields fields)
     {
@@ -84,10 +77,7 @@ public abstract class CrudHandler<TEntity, TModel, TListModel, TCreateModel, TUp
         return AutoMapperUtils.AutoMap<TEntity, TModel>(entity);
     }
 
-    public virtual async Task<TModel> FindAsync(Guid id)
-    {
-        return AutoMapperUtils.AutoMap<TEntity, TModel>(await GetEntityAsync(id));
-    }
+    public virtual async Task<TModel> FindAsync(Guid id) => AutoMapperUtils.AutoMap<TEntity, TModel>(await GetEntityAsync(id));
 
     private IQueryable<TEntity> Query(TQueryModel query)
     {

@@ -20,17 +20,13 @@ public class GlobalConfigHandler : IGlobalConfigHandler
         _context = context;
     }
 
-    public async Task<AmGlobalConfig> GetAsync()
-    {
-        return await _context.AmGlobalConfigs.AsNoTracking().FirstOrDefaultAsync() ?? new AmGlobalConfig();
-    }
+    public async Task<AmGlobalConfig> GetAsync() => await _context.AmGlobalConfigs.AsNoTracking().FirstOrDefaultAsync() ?? new AmGlobalConfig();
 
     public async Task<AmGlobalConfig> SetAsync(AmGlobalConfig config)
     {
         var current = await _context.AmGlobalConfigs.FirstOrDefaultAsync();
         if (current == null)
         {
-            config.Id = 0;
             _context.Add(config);
         }
         else

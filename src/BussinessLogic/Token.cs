@@ -37,10 +37,8 @@ public class TokenHandler : CrudHandler<AmToken, TokenModel, TokenModel, TokenCr
     {
     }
 
-    protected override IQueryable<AmToken> Filter(IQueryable<AmToken> entities, TokenQueryModel query)
-    {
-        return query.SubscriberId.HasValue ? entities.Where(x => x.SubscriberId == query.SubscriberId) : entities;
-    }
+    protected override IQueryable<AmToken> Filter(IQueryable<AmToken> entities, TokenQueryModel query) =>
+        query.SubscriberId.HasValue ? entities.Where(x => x.SubscriberId == query.SubscriberId) : entities;
 
     public async Task<TokenModel> GenerateTokenAsync(Guid id)
     {

@@ -7,10 +7,6 @@ using GALREVAN.Framework.ApiUtils.Models;
 
 namespace GALREVAN.Framework.ApiUtils.Controllers;
 
-/// <summary>
-/// Turns a KeyNotFoundException thrown by an action into 404 and an ArgumentException into 400,
-/// each with an ErrorModel body; other exceptions pass on.
-/// </summary>
 public abstract class ApiControllerBase : Controller
 {
     protected readonly ILogger _logger;
@@ -23,7 +19,7 @@ public abstract class ApiControllerBase : Controller
     public override void OnActionExecuted(ActionExecutedContext context)
     {
         var exception = context.Exception;
-        if (exception is KeyNotFoundException || exception is ArgumentException)
+        if (exception is KeyNotFoundException or ArgumentException)
         {
             _logger.LogWarning(exception, "{Message}", exception.Message);
             var error = new ErrorModel { Message = exception.Message };

@@ -6,23 +6,15 @@ namespace GALREVAN.Framework.Common;
 
 public static class AutoMapperUtils
 {
-    private static readonly ConcurrentDictionary<(Type, Type), IMapper> _mappers = new ConcurrentDictionary<(Type, Type), IMapper>();
+    private static readonly ConcurrentDictionary<(Type, Type), IMapper> _mappers = new();
 
-    private static IMapper GetMapper<TSource, TDestination>()
-    {
-        return _mappers.GetOrAdd((typeof(TSource), typeof(TDestination)),
-            _ => new MapperConfiguration(cfg => cfg.CreateMap<TSource, TDestination>()).CreateMapper());
-    }
+    private static IMapper GetMapper<TSource, TDestination>() => _mappers.GetOrAdd((typeof(TSource), typeof(TDestination)),
+        _ => new MapperConfiguration(cfg => cfg.CreateMap<TSource, TDestination>()).CreateMapper());
 
-    public static TDestination AutoMap<TSource, TDestination>(TSource source)
-    {
-        return GetMapper<TSource, TDestination>().Map<TDestination>(source);
-    }
+    public static TDestination AutoMap<TSource, TDestination>(TSource source) => GetMapper<TSource, TDestination>().Map<TDestination>(source);
 
-    public static TDestination AutoMap<TSource, TDestination>(TSource source, TDestination destination)
-    {
-        return GetMapper<TSource, TDestination>().Map(source, destination);
-    }
+    public static TDestination AutoMap<TSource, TDestination>(TSource source, TDestination destination) =>
+        GetMapper<TSource, TDestination>().Map(source, destination);
 }
 
 public class BaseQueryModel

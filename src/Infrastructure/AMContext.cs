@@ -20,7 +20,6 @@ public class AMContext : DbContext
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)
     {
-        // Cascades: an application takes its APIs, and every record takes its links.
         modelBuilder.Entity<AmApi>().HasOne<AmApplication>().WithMany().HasForeignKey(x => x.ApplicationId);
         modelBuilder.Entity<AmSubscriberApplication>(e =>
         {
