@@ -123,20 +123,20 @@ namespace GALREVAN.APIGateway.Admin.Controllers
             // Same read-modify-write as the policy endpoint, but only scheme, host/ports and
             // authorization are replaced from the request.
             var cur = await _handler.FindAsync(id, false);
-            var request2 = AutoMapperUtils.AutoMap<AGApplicationModel, ApplicationUpdateModel>(cur);
-            request2.ServiceScheme = request.ServiceScheme;
-            request2.ServiceHostAndPorts = request.ServiceHostAndPorts;
+            var updateModel = AutoMapperUtils.AutoMap<AGApplicationModel, ApplicationUpdateModel>(cur);
+            updateModel.ServiceScheme = request.ServiceScheme;
+            updateModel.ServiceHostAndPorts = request.ServiceHostAndPorts;
             // Authorization is stored as a JSON string; a null in the request clears it instead of
             // keeping the stored value.
             if (request.ServiceAuthorization != null)
             {
-                request2.ServiceAuthorization = JsonConvert.SerializeObject(request.ServiceAuthorization);
+                updateModel.ServiceAuthorization = JsonConvert.SerializeObject(request.ServiceAuthorization);
             }
             else
             {
-                request2.ServiceAuthorization = null;
+                updateModel.ServiceAuthorization = null;
             }
-            var responseModel = await _handler.UpdateAsync(id, request2);
+            var responseModel = await _handler.UpdateAsync(id, updateModel);
             return responseModel;
         }
 
